@@ -1,0 +1,135 @@
+using System.Runtime.ExceptionServices;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace WallChangerService {
+    public partial class WallChangerServiceWinService: ServiceBase {
+        private System.ComponentModel.IContainer components;
+
+        /// Thread object.
+        protected System.Threading.Thread m_thread = null;
+
+        /// the event we signal when service attempts to stop.
+        protected System.Threading.ManualResetEvent m_shutdownEvent = null;
+
+        #region Service Constructor & Destructor
+
+        /// <summary>
+        /// Frees the process-wide owner pointer and then the component container; the pointer is
+        /// reset so a repeated call skips it.
+        /// </summary>
+        private unsafe void FreeResources() {
+            
+            if (Module1.g_pLSOwner != null) {
+                Module1.asw(Module1.g_pLSOwner);
+            }
+            
+            Module1.g_pLSOwner = null;
+            
+            System.ComponentModel.IContainer container = components;
+            if (container != null) {
+                container.Dispose();
+            }
+        }
+
+        private void InitializeComponent() {
+            ServiceName = "WallChangerServiceWinService";
+        }
+
+        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public bool LSInitializeComponent() {
+            bool bOk = true;
+            try {
+                InitializeComponent();
+            }
+            catch {
+                bOk = false;
+            }
+            return bOk;
+        }
+
+        #endregion
+
+        #region Service*Methods
+
+        /// Dispatched when the service is first started.  We'll also spawn 
+        /// our actual work into a seperate thread so the service is still
+        /// responsive to requests from the service control manager.
+        protected override void OnStart(string[] args) {
+            System.Threading.ThreadStart th = null;
+            
+            // Flags are reset before the worker exists, so a worker from an earlier start cannot
+            // see a stale shutdown request.
+            Module1.g_bShutdown = false;
+            Module1.g_bWaitShutdown = true;
+            
+            // Start a separate thread to do the actual work.
+            th = new System.Threading.ThreadStart(this.ServiceMain);
+            // The event must exist before the thread starts, because ServiceMain waits on it right
+            // away.
+            m_shutdownEvent = new System.Threading.ManualResetEvent(false);
+            System.Threading.Thread th2 = new System.Threading.Thread(th);
+            m_thread = th2;
+            th2.Start();
+        }
+
+        /// Dispatched when the service is asked to stop.  Signal our shutdown 
+        /// event and wait for our worker thread to stop as well.
+        protected override void OnStop() {
+            // Each pass sleeps through auw with an argument of 100, so 50 passes bound the wait at
+            // about 50 times that delay.
+            uint lCanWait = 50;
+            Module1.g_sbSerRun = false;
+            Module1.g_bShutdown = true;
+            if (m_shutdownEvent != null) {
+                // Wakes ServiceMain early if it is still inside its startup delay, so the work is
+                // skipped.
+                m_shutdownEvent.Set();
+            }
+            // Polls instead of joining the thread, so OnStop returns after the bounded wait even
+            // if the worker has not finished.
+            if ((Module1.g_bWaitShutdown == true)) {
+                while (!(lCanWait == 0)) {
+                    lCanWait = lCanWait - 1;
+                    Module1.auw(100);
+                    if ((Module1.g_bWaitShutdown == false)) {
+                        break;
+                    }
+                }
+            }
+        }
+
+        /// @brief Where the actual work happens.
+        protected void ServiceMain() {
+            // wait for 10 seconds or until the shutdown event is set to do our real work.
+            bool bSignaled = true;
+            // WaitOne returns true when the event is set within 10000 ms; the work runs only on a
+            // timeout, meaning no stop came during the delay.
+            if ((!(m_shutdownEvent.WaitOne(10000, true) == bSignaled))) {
+                DoRunSer(false);
+            }
+            // Cleared on both paths, so OnStop's polling loop ends early whether or not the work
+            // ran.
+            Module1.g_bWaitShutdown = false;
+            return;
+        }
+        #endregion
+
+        /// <summary>
+        /// The base Dispose runs in the finally, so a failure in FreeResources does not skip it.
+        /// </summary>
+        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+            if ((disposing == false)) {
+                base.Dispose(false);
+            } else {
+                try {
+                    FreeResources();
+                } finally {
+                    base.Dispose(true);
+                }
+            }
+        }
+    }
+}
