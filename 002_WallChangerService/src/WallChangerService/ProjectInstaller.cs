@@ -10,6 +10,10 @@ namespace WallChangerService {
 
         private System.ServiceProcess.ServiceInstaller serviceInstaller;
 
+        public ProjectInstaller() {
+            LSInitializeComponent();
+        }
+
         private unsafe void FreeResources() {
             
             // Shares the global owner with the service class; nulling it after release stops the

@@ -14,6 +14,14 @@ namespace WallChangerService {
 
         #region Service Constructor & Destructor
 
+        public WallChangerServiceWinService() {
+            LSInitializeComponent();
+        }
+
+        public static void Main() {
+            ServiceBase.Run(new WallChangerServiceWinService());
+        }
+
         /// <summary>
         /// Frees the process-wide owner pointer and then the component container; the pointer is
         /// reset so a repeated call skips it.
@@ -113,6 +121,34 @@ namespace WallChangerService {
             // ran.
             Module1.g_bWaitShutdown = false;
             return;
+        }
+
+        /// <summary>
+        /// Sets the logon background to the next active image of the profile LogonWallpaper saved,
+        /// through the form's own Update, with the service's LS owner. Nothing is done once a stop
+        /// has come; bWaitShutdown keeps the call until one comes.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        protected unsafe bool DoRunSer(bool bWaitShutdown) {
+            bool bOk = false;
+            Module1.g_sbSerRun = true;
+            if (!Module1.g_bShutdown) {
+                TLogonWallpaper* pLogonWall = LSModule.InitInstance();
+                if (Module1.g_pLSOwner != null) {
+                    Module1.asw(Module1.g_pLSOwner);
+                }
+                Module1.g_pLSOwner = pLogonWall->pLSOwner;
+                LSModule.LoadLSLanguage(Module1.g_pLSOwner);
+                using (LogonWallpaper.TfrmLogonWall form = new LogonWallpaper.TfrmLogonWall(Module1.g_pLSOwner, null, pLogonWall, null)) {
+                    bOk = form.LSInitializeComponent() && !Module1.g_bShutdown && form.DoLSUpdate();
+                }
+                System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)pLogonWall);
+            }
+            while (bWaitShutdown && !Module1.g_bShutdown) {
+                Module1.auw(100);
+            }
+            Module1.g_sbSerRun = false;
+            return bOk;
         }
         #endregion
 

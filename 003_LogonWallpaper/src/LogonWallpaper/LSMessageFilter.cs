@@ -3,17 +3,17 @@ using System.Windows.Forms;
 
 namespace LogonWallpaper
 {
-    public class LSMessageFilter : IMessageFilter, IDisposable
+    public unsafe partial class LSMessageFilter : IMessageFilter, IDisposable
     {
         private TfrmLogonWall FOwner;
 
-        private TLSStringList m_pDropStringList;
-        private TLSOwner m_pLSOwner;
+        private TLSStringList* m_pDropStringList;
+        private TLSOwner* m_pLSOwner;
 
 
         private void Destruct()
 		{
-            TLSStringList loc1;
+            TLSStringList* loc1;
 			
             loc1 = m_pDropStringList;
 			
@@ -25,7 +25,7 @@ namespace LogonWallpaper
         // Clearing each field after handing it off makes a repeated Dispose skip both releases.
         m_pDropStringList = null;
 			
-			TLSOwner loc2 = m_pLSOwner;
+			TLSOwner* loc2 = m_pLSOwner;
 			
             if (loc2 != null)
 			{
