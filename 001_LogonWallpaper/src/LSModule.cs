@@ -23,9 +23,11 @@ public static unsafe class LSModule
 	// handle finds it gone.
 	private static readonly List<IntPtr> s_pBlocks = new List<IntPtr>();
 
+	// The programs' folder, where both keep the profile and the texts (the host of a service may run
+	// from another one).
 	private static string STR_ProgramFile(string sName)
 	{
-		return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sName);
+		return Path.Combine(Path.GetDirectoryName(typeof(LSModule).Assembly.Location), sName);
 	}
 
 	public static void* STR_AllocMemory(int iSize)
@@ -432,7 +434,7 @@ public static unsafe class LSModule
 	}
 
 	/// <summary>
-	/// Reads the newest version from the update address of the texts (relative to the program's
+	/// Reads the newest version from the update address of the texts (relative to the programs'
 	/// folder) and tells whether it is newer than this program; an address that can't be read is
 	/// reported, and the result is false.
 	/// </summary>
@@ -443,7 +445,7 @@ public static unsafe class LSModule
 		string sText;
 		try
 		{
-			Uri address = new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory), new string(XLS_GetText(pLSOwner, "UPDATE_URL")));
+			Uri address = new Uri(new Uri(STR_ProgramFile(LANGUAGE_FILE)), new string(XLS_GetText(pLSOwner, "UPDATE_URL")));
 			using(WebClient client = new WebClient())
 			{
 				Version newest = new Version(client.DownloadString(address).Trim());
