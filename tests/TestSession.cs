@@ -88,14 +88,15 @@ public sealed unsafe class TestSession : IDisposable
 		return log;
 	}
 
-	public static string Read(string file)
+	// Waits (up to 15 s) for a file that another process or thread writes, with that many lines.
+	public static string[] Read(string file, int lines = 1)
 	{
-		for(int i = 0; i < 50 && !File.Exists(file); i++)
+		for(int i = 0; i < 150 && (!File.Exists(file) || File.ReadAllLines(file).Length < lines); i++)
 		{
 			System.Threading.Thread.Sleep(100);
 		}
 		System.Threading.Thread.Sleep(200);
-		return File.ReadAllText(file);
+		return File.ReadAllLines(file);
 	}
 
 	public void Dispose()

@@ -163,7 +163,7 @@ public unsafe class WindowTests
 			TfrmLogonWall form = session.Open();
 			session.Images.Items[0].Selected = true;
 			Assert.True(form.OnOpenImage());
-			Assert.Equal(image, TestSession.Read(log).Trim());
+			Assert.Equal(new[] { image }, TestSession.Read(log));
 		}
 	}
 }
