@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
-using LogonWallpaper;
 
 /// <summary>
 /// The LS library both programs share: memory, string lists, the texts of the language file, the
@@ -427,6 +426,7 @@ public static unsafe class LSModule
 		return !STR_IsElevated();
 	}
 
+	// pIcon and bModeless are kept for the callers: the dialog shows no icon and is modal.
 	[return: MarshalAs(UnmanagedType.U1)] public static bool DoLSAbout(TLSOwner* pLSOwner, sbyte* pIcon, sbyte* pName, bool bModeless)
 	{
 		string sName = new string(pName);
