@@ -135,8 +135,13 @@ public unsafe class WindowTests
 		}
 	}
 
+	private static string[] SavedImages()
+	{
+		return File.ReadAllLines(TestSession.ProfileFile).Skip(2).ToArray();
+	}
+
 	[Fact]
-	public void RemoveAndUncheckReachTheSavedProfile()
+	public void RemovedImagesLeaveTheSavedProfile()
 	{
 		using(TestSession session = new TestSession())
 		{
@@ -146,9 +151,23 @@ public unsafe class WindowTests
 			TfrmLogonWall form = session.Open();
 			session.Images.Items[0].Selected = true;
 			Assert.True(form.OnRmvImage());
+			Assert.True(LSModule.STR_UpdateListView(session.pLogonWall, session.Images, true));
+			Assert.Equal(new[] { "1|" + second }, SavedImages());
+		}
+	}
+
+	[Fact]
+	public void UncheckedImageIsSavedInactive()
+	{
+		using(TestSession session = new TestSession())
+		{
+			string image = session.Image("first.png", 64, 36);
+			session.WriteProfile(-1, "1|" + image);
+			session.Open();
 			session.Images.Items[0].Checked = false;
-			LSModule.STR_UpdateListView(session.pLogonWall, session.Images, true);
-			Assert.Equal(new[] { "0|" + second }, File.ReadAllLines(TestSession.ProfileFile).Skip(2));
+			Assert.False(((TLogonWall)session.Images.Items[0].Tag).bActive);
+			Assert.True(LSModule.STR_UpdateListView(session.pLogonWall, session.Images, true));
+			Assert.Equal(new[] { "0|" + image }, SavedImages());
 		}
 	}
 
