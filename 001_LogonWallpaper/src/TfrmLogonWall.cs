@@ -153,7 +153,6 @@ namespace LogonWallpaper
 			progressBar.Minimum = 0;
 			progressBar.Maximum = 100;
 			progressBar.Value = 10;
-			LSModule.DoLSProfile(pLSOwner);
 			int iImage = -1;
 			for(int i = 1; pImages != null && i <= pImages->iCount && iImage < 0; i++)
 			{
@@ -181,9 +180,10 @@ namespace LogonWallpaper
 				}
 				// Kept even when the image failed, so the next Update moves on to the next one.
 				pLSOwner->iLastImage = iImage;
-				LSModule.DoLSProfile(pLSOwner);
 				lblInfo.Text = LSModule.XLS_Format(pLSOwner, result ? "TXT_UPDATED" : "TXT_UPDATEFAILED", new string(pImages->ppItems[iImage]));
 			}
+			// The list and the index applied are saved together.
+			LSModule.DoLSProfile(pLSOwner);
 			progressBar.Value = progressBar.Maximum;
 			return result;
 		}
