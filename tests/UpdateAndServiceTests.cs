@@ -68,6 +68,20 @@ public unsafe class UpdateAndServiceTests
 		}
 	}
 
+	[Fact]
+	public void UpdateToATargetThatCantBeWrittenFails()
+	{
+		using(TestSession session = new TestSession())
+		{
+			string image = session.Image("a.png", 40, 30);
+			session.WriteProfile(-1, "1|" + image);
+			Directory.CreateDirectory(session.Target);
+			TfrmLogonWall form = session.Open();
+			Assert.False(form.OnUpdate());
+			Assert.Equal(image + " could not be written below 256 KB.", TestSession.Field<System.Windows.Forms.Label>(form, "lblInfo").Text);
+		}
+	}
+
 	private class HostedService : WallChangerServiceWinService
 	{
 		public void Start() => OnStart(null);

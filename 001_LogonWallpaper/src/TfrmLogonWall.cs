@@ -170,7 +170,16 @@ namespace LogonWallpaper
 			else
 			{
 				progressBar.Value = 30;
-				result = DoAutoConvert(pImages->ppItems[iImage], pLSOwner->pTargetFile, MAX_BACKGROUND_SIZE);
+				try
+				{
+					result = DoAutoConvert(pImages->ppItems[iImage], pLSOwner->pTargetFile, MAX_BACKGROUND_SIZE);
+				}
+				catch(Exception)
+				{
+					// A save that throws, e.g. to a target that can't be written, is a failed Update
+					// (GDI+ throws an ExternalException on .NET and a plain Exception on Mono).
+					result = false;
+				}
 				if(result)
 				{
 					using(RegistryKey key = Registry.LocalMachine.CreateSubKey(LOGONUI_KEY))
