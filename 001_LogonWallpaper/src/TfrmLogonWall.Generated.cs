@@ -541,54 +541,61 @@ namespace LogonWallpaper
 				string srcFile = new string(pSrcFile);
 				_ = pictureBox.Image;
 				Image image = Image.FromFile(srcFile);
-				Size sizeW = image.Size;
-				int width = sizeW.Width;
-				Size sizeH = image.Size;
-				int height = sizeH.Height;
-				Bitmap bitmap = new Bitmap(image, width, height);
-				LSModule.STR_ResetFile(m_pLSFile, pTrgFile, 0u, false);
-				string trgFile = new string(pTrgFile);
-				bitmap.Save(trgFile, ImageFormat.Jpeg);
-				if(bitmap != null)
+				// The source is released in the finally, also when a save throws.
+				try
 				{
-					bitmap.Dispose();
-				}
-				if(width > 0)
-				{
-					// Shrink loop: each pass cuts both sides by a tenth (integer division), e.g.
-					// 1920x1080 -> 1728x972 -> 1556x875, and re-saves the JPEG until the file is
-					// below iMaxFileSize.
-					while(height > 0 && LSModule.SIZE_FILE(m_pLSFile, pTrgFile, 0) >= (ulong)(long)iMaxFileSize)
+					Size sizeW = image.Size;
+					int width = sizeW.Width;
+					Size sizeH = image.Size;
+					int height = sizeH.Height;
+					Bitmap bitmap = new Bitmap(image, width, height);
+					LSModule.STR_ResetFile(m_pLSFile, pTrgFile, 0u, false);
+					string trgFile = new string(pTrgFile);
+					bitmap.Save(trgFile, ImageFormat.Jpeg);
+					if(bitmap != null)
 					{
-						// width / -10 + width equals width - width/10; at width 9 or less the step
-						// is zero, so the size stops changing and the loop keeps re-saving the
-						// same dimensions while the file stays too large.
-						width = width / -10 + width;
-						height = height / -10 + height;
-						if(width <= 0)
+						bitmap.Dispose();
+					}
+					if(width > 0)
+					{
+						// Shrink loop: each pass cuts both sides by a tenth (integer division), e.g.
+						// 1920x1080 -> 1728x972 -> 1556x875, and re-saves the JPEG until the file is
+						// below iMaxFileSize.
+						while(height > 0 && LSModule.SIZE_FILE(m_pLSFile, pTrgFile, 0) >= (ulong)(long)iMaxFileSize)
 						{
-							break;
-						}
-						if(height > 0)
-						{
-							// Each retry scales from the original image, not from the previous
-							// result, so quality loss does not pile up across passes.
-							Bitmap smaller = new Bitmap(image, width, height);
-							// The target file is reset before every save so the next SIZE_FILE
-							// check measures only the newly written JPEG.
-							LSModule.STR_ResetFile(m_pLSFile, pTrgFile, 0u, false);
-							trgFile = new string(pTrgFile);
-							smaller.Save(trgFile, ImageFormat.Jpeg);
-							if(smaller != null)
+							// width / -10 + width equals width - width/10; at width 9 or less the step
+							// is zero, so the size stops changing and the loop keeps re-saving the
+							// same dimensions while the file stays too large.
+							width = width / -10 + width;
+							height = height / -10 + height;
+							if(width <= 0)
 							{
-								smaller.Dispose();
+								break;
+							}
+							if(height > 0)
+							{
+								// Each retry scales from the original image, not from the previous
+								// result, so quality loss does not pile up across passes.
+								Bitmap smaller = new Bitmap(image, width, height);
+								// The target file is reset before every save so the next SIZE_FILE
+								// check measures only the newly written JPEG.
+								LSModule.STR_ResetFile(m_pLSFile, pTrgFile, 0u, false);
+								trgFile = new string(pTrgFile);
+								smaller.Save(trgFile, ImageFormat.Jpeg);
+								if(smaller != null)
+								{
+									smaller.Dispose();
+								}
 							}
 						}
 					}
 				}
-				if(image != null)
+				finally
 				{
-					image.Dispose();
+					if(image != null)
+					{
+						image.Dispose();
+					}
 				}
 				// The result depends only on the file on disk: true only when it exists and is
 				// below iMaxFileSize, even if the loop stopped early because a side reached zero.
@@ -753,14 +760,15 @@ namespace LogonWallpaper
 			{
 				*((sbyte*)owner2 + 13) = 0;
 			}
-			// These writes undo the redirection done in DoShowNormal.
+			// These writes undo the redirection done in DoShowNormal, each only where it was done
+			// (the owner holds this form's handle), so handles never saved are not written back.
 			TLSOwner* owner3 = m_pLSOwner;
-			if(owner3 != null)
+			if(owner3 != null && *(int*)((byte*)owner3 + 36) == (int)Handle.ToPointer())
 			{
 				*(int*)((byte*)owner3 + 36) = (int)m_hWndOldAltGauge;
 			}
 			TLSOwner* owner4 = m_pLSOwner;
-			if(owner4 != null)
+			if(owner4 != null && *(int*)((byte*)owner4 + 28) == (int)Handle.ToPointer())
 			{
 				*(int*)((byte*)owner4 + 28) = (int)m_hWndParent;
 			}

@@ -23,10 +23,14 @@ namespace WallChangerService {
         }
 
         /// <summary>
-        /// Frees the process-wide owner pointer and then the component container; the pointer is
-        /// reset so a repeated call skips it.
+        /// Frees the process-wide owner pointer, the shutdown event and then the component
+        /// container; the pointer is reset so a repeated call skips it.
         /// </summary>
         private unsafe void FreeResources() {
+            
+            if (m_shutdownEvent != null) {
+                m_shutdownEvent.Close();
+            }
             
             if (Module1.g_pLSOwner != null) {
                 Module1.asw(Module1.g_pLSOwner);
@@ -75,7 +79,10 @@ namespace WallChangerService {
             // Start a separate thread to do the actual work.
             th = new System.Threading.ThreadStart(this.ServiceMain);
             // The event must exist before the thread starts, because ServiceMain waits on it right
-            // away.
+            // away. The event of an earlier start is released first.
+            if (m_shutdownEvent != null) {
+                m_shutdownEvent.Close();
+            }
             m_shutdownEvent = new System.Threading.ManualResetEvent(false);
             System.Threading.Thread th2 = new System.Threading.Thread(th);
             m_thread = th2;
