@@ -8,12 +8,12 @@ internal static class Module1
 		Marshal.FreeHGlobal((IntPtr)pMemory);
 	}
 
-	public static unsafe void bgq(TLSStringList* pList)
+	public static unsafe void FreeStringList(TLSStringList* pList)
 	{
 		LSModule.STR_FreeStringList(pList);
 	}
 
-	public static unsafe void bgw(TLSOwner* pLSOwner)
+	public static unsafe void FreeLSOwner(TLSOwner* pLSOwner)
 	{
 		LSModule.STR_FreeLSOwner(pLSOwner);
 	}

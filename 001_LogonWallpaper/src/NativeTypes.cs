@@ -7,7 +7,8 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Explicit, Size = 112)]
 public unsafe struct TLSOwner
 {
-	// Every LSMessageFilter that holds the owner adds one; bgw/asw free it when the last is gone.
+	// Every LSMessageFilter that holds the owner adds one; Module1.FreeLSOwner frees it when the last
+	// is gone.
 	[FieldOffset(0)] public int iRefCount;
 	// Window handle of the program's main window (DoShowNormal writes it); dialogs are owned by it.
 	[FieldOffset(28)] public int hWndParent;

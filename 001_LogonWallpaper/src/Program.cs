@@ -30,7 +30,7 @@ namespace LogonWallpaper
 			Module1.FreeMemory((sbyte*)pLSFile);
 			Module1.FreeMemory((sbyte*)pLSUserConfig);
 			Module1.FreeMemory((sbyte*)pLogonWall);
-			Module1.bgw(pLSOwner);
+			Module1.FreeLSOwner(pLSOwner);
 			return bOk ? 0 : 1;
 		}
 	}

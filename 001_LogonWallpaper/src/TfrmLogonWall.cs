@@ -136,7 +136,7 @@ namespace LogonWallpaper
 			}
 			if(pLSFiles == null)
 			{
-				Module1.bgq(pList);
+				Module1.FreeStringList(pList);
 			}
 			return result;
 		}

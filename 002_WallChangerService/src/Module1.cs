@@ -12,17 +12,17 @@ internal static class Module1
 	// Set while DoRunSer runs.
 	public static bool g_sbSerRun;
 
-	public static unsafe void asq(TLSStringList* pList)
+	public static unsafe void FreeStringList(TLSStringList* pList)
 	{
 		LSModule.STR_FreeStringList(pList);
 	}
 
-	public static unsafe void asw(TLSOwner* pLSOwner)
+	public static unsafe void FreeLSOwner(TLSOwner* pLSOwner)
 	{
 		LSModule.STR_FreeLSOwner(pLSOwner);
 	}
 
-	public static void auw(uint dwMilliseconds)
+	public static void Sleep(uint dwMilliseconds)
 	{
 		Thread.Sleep((int)dwMilliseconds);
 	}

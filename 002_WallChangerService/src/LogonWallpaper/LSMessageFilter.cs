@@ -18,12 +18,12 @@ namespace LogonWallpaper {
 
             TLSStringList* pDropList = m_pDropStringList;
             if (pDropList != null) {
-                Module1.asq(pDropList);
+                Module1.FreeStringList(pDropList);
             }
             m_pDropStringList = null;
             pOwner = m_pLSOwner;
             if (pOwner != null) {
-                Module1.asw(pOwner);
+                Module1.FreeLSOwner(pOwner);
             }
 
             m_pLSOwner = null;

@@ -19,7 +19,7 @@ namespace WallChangerService {
             // Shares the global owner with the service class; nulling it after release stops the
             // other FreeResources from freeing it again.
             if (Module1.g_pLSOwner != null) {
-                Module1.asw(Module1.g_pLSOwner);
+                Module1.FreeLSOwner(Module1.g_pLSOwner);
             }
             
             Module1.g_pLSOwner = null;

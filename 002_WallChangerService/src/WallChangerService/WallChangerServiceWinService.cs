@@ -33,7 +33,7 @@ namespace WallChangerService {
             }
             
             if (Module1.g_pLSOwner != null) {
-                Module1.asw(Module1.g_pLSOwner);
+                Module1.FreeLSOwner(Module1.g_pLSOwner);
             }
             
             Module1.g_pLSOwner = null;
@@ -92,7 +92,7 @@ namespace WallChangerService {
         /// Dispatched when the service is asked to stop.  Signal our shutdown 
         /// event and wait for our worker thread to stop as well.
         protected override void OnStop() {
-            // Each pass sleeps through auw with an argument of 100, so 50 passes bound the wait at
+            // Each pass sleeps through Module1.Sleep with an argument of 100, so 50 passes bound the wait at
             // about 50 times that delay.
             uint lCanWait = 50;
             Module1.g_sbSerRun = false;
@@ -107,7 +107,7 @@ namespace WallChangerService {
             if ((Module1.g_bWaitShutdown == true)) {
                 while (!(lCanWait == 0)) {
                     lCanWait = lCanWait - 1;
-                    Module1.auw(100);
+                    Module1.Sleep(100);
                     if ((Module1.g_bWaitShutdown == false)) {
                         break;
                     }
@@ -142,7 +142,7 @@ namespace WallChangerService {
             if (!Module1.g_bShutdown) {
                 TLogonWallpaper* pLogonWall = LSModule.InitInstance();
                 if (Module1.g_pLSOwner != null) {
-                    Module1.asw(Module1.g_pLSOwner);
+                    Module1.FreeLSOwner(Module1.g_pLSOwner);
                 }
                 Module1.g_pLSOwner = pLogonWall->pLSOwner;
                 LSModule.LoadLSLanguage(Module1.g_pLSOwner);
@@ -152,7 +152,7 @@ namespace WallChangerService {
                 System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)pLogonWall);
             }
             while (bWaitShutdown && !Module1.g_bShutdown) {
-                Module1.auw(100);
+                Module1.Sleep(100);
             }
             Module1.g_sbSerRun = false;
             return bOk;

@@ -19,7 +19,7 @@ namespace LogonWallpaper
 			
             if (loc1 != null)
 			{
-				Module1.bgq(loc1);
+				Module1.FreeStringList(loc1);
 			}
 			
         // Clearing each field after handing it off makes a repeated Dispose skip both releases.
@@ -29,7 +29,7 @@ namespace LogonWallpaper
 			
             if (loc2 != null)
 			{
-				Module1.bgw( loc2);
+				Module1.FreeLSOwner(loc2);
 			}
         m_pLSOwner = null;
 		}
