@@ -5,30 +5,26 @@ public class TLogonWall : tag_TLogonWall, IDisposable
 {
     private unsafe void ReleaseStrings()
     {
-        sbyte* ptr = pName;
-        if (ptr != null)
+        if (pName != null)
         {
-            Module1.FreeMemory(ptr);
+            Module1.FreeMemory(pName);
         }
         // Clearing each pointer after freeing it makes a repeated Dispose skip the free rather
         // than release the same block twice.
         pName = null;
-        sbyte* ptr2 = pFileName;
-        if (ptr2 != null)
+        if (pFileName != null)
         {
-            Module1.FreeMemory(ptr2);
+            Module1.FreeMemory(pFileName);
         }
         pFileName = null;
-        sbyte* ptr3 = pszPara1;
-        if (ptr3 != null)
+        if (pszPara1 != null)
         {
-            Module1.FreeMemory(ptr3);
+            Module1.FreeMemory(pszPara1);
         }
         pszPara1 = null;
-        sbyte* ptr4 = pszPara2;
-        if (ptr4 != null)
+        if (pszPara2 != null)
         {
-            Module1.FreeMemory(ptr4);
+            Module1.FreeMemory(pszPara2);
         }
         pszPara2 = null;
     }

@@ -14,16 +14,12 @@ namespace LogonWallpaper {
         private unsafe TLSOwner* m_pLSOwner;
 
         private unsafe void ReleaseNativeResources() {
-            TLSOwner* pOwner;
-
-            TLSStringList* pDropList = m_pDropStringList;
-            if (pDropList != null) {
-                Module1.FreeStringList(pDropList);
+            if (m_pDropStringList != null) {
+                Module1.FreeStringList(m_pDropStringList);
             }
             m_pDropStringList = null;
-            pOwner = m_pLSOwner;
-            if (pOwner != null) {
-                Module1.FreeLSOwner(pOwner);
+            if (m_pLSOwner != null) {
+                Module1.FreeLSOwner(m_pLSOwner);
             }
 
             m_pLSOwner = null;
@@ -41,7 +37,7 @@ namespace LogonWallpaper {
 
         public void Dispose() {
             Dispose(true);
-            System.GC.SuppressFinalize((object)this);
+            System.GC.SuppressFinalize(this);
         }
     }
 }

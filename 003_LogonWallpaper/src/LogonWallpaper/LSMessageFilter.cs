@@ -13,33 +13,26 @@ namespace LogonWallpaper
 
         private void Destruct()
 		{
-            TLSStringList* loc1;
-			
-            loc1 = m_pDropStringList;
-			
-            if (loc1 != null)
+            if (m_pDropStringList != null)
 			{
-				Module1.FreeStringList(loc1);
+				Module1.FreeStringList(m_pDropStringList);
 			}
 			
-        // Clearing each field after handing it off makes a repeated Dispose skip both releases.
-        m_pDropStringList = null;
+            // Clearing each field after handing it off makes a repeated Dispose skip both releases.
+            m_pDropStringList = null;
 			
-			TLSOwner* loc2 = m_pLSOwner;
-			
-            if (loc2 != null)
+            if (m_pLSOwner != null)
 			{
-				Module1.FreeLSOwner(loc2);
+				Module1.FreeLSOwner(m_pLSOwner);
 			}
-        m_pLSOwner = null;
+            m_pLSOwner = null;
 		}
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
             // Only the explicit path (true) releases the list and owner; false does nothing.
-            if (A_0)
+            if (disposing)
             {
                 Destruct();
-                return;
             }
         }
 
