@@ -24,9 +24,8 @@ namespace WallChangerService {
             
             Module1.g_pLSOwner = null;
             
-            System.ComponentModel.Container container = components;
-            if (container != null) {
-                container.Dispose();
+            if (components != null) {
+                components.Dispose();
             }
         }
 
@@ -69,7 +68,7 @@ namespace WallChangerService {
         /// </summary>
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
-            if ((disposing == false)) {
+            if (!disposing) {
                 base.Dispose(false);
             } else {
                 try {

@@ -38,9 +38,8 @@ namespace WallChangerService {
             
             Module1.g_pLSOwner = null;
             
-            System.ComponentModel.IContainer container = components;
-            if (container != null) {
-                container.Dispose();
+            if (components != null) {
+                components.Dispose();
             }
         }
 
@@ -69,24 +68,20 @@ namespace WallChangerService {
         /// our actual work into a seperate thread so the service is still
         /// responsive to requests from the service control manager.
         protected override void OnStart(string[] args) {
-            System.Threading.ThreadStart th = null;
-            
             // Flags are reset before the worker exists, so a worker from an earlier start cannot
             // see a stale shutdown request.
             Module1.g_bShutdown = false;
             Module1.g_bWaitShutdown = true;
             
-            // Start a separate thread to do the actual work.
-            th = new System.Threading.ThreadStart(this.ServiceMain);
             // The event must exist before the thread starts, because ServiceMain waits on it right
             // away. The event of an earlier start is released first.
             if (m_shutdownEvent != null) {
                 m_shutdownEvent.Close();
             }
             m_shutdownEvent = new System.Threading.ManualResetEvent(false);
-            System.Threading.Thread th2 = new System.Threading.Thread(th);
-            m_thread = th2;
-            th2.Start();
+            // Start a separate thread to do the actual work.
+            m_thread = new System.Threading.Thread(this.ServiceMain);
+            m_thread.Start();
         }
 
         /// Dispatched when the service is asked to stop.  Signal our shutdown 
@@ -104,11 +99,11 @@ namespace WallChangerService {
             }
             // Polls instead of joining the thread, so OnStop returns after the bounded wait even
             // if the worker has not finished.
-            if ((Module1.g_bWaitShutdown == true)) {
-                while (!(lCanWait == 0)) {
-                    lCanWait = lCanWait - 1;
+            if (Module1.g_bWaitShutdown) {
+                while (lCanWait != 0) {
+                    lCanWait--;
                     Module1.Sleep(100);
-                    if ((Module1.g_bWaitShutdown == false)) {
+                    if (!Module1.g_bWaitShutdown) {
                         break;
                     }
                 }
@@ -118,16 +113,14 @@ namespace WallChangerService {
         /// @brief Where the actual work happens.
         protected void ServiceMain() {
             // wait for 10 seconds or until the shutdown event is set to do our real work.
-            bool bSignaled = true;
             // WaitOne returns true when the event is set within 10000 ms; the work runs only on a
             // timeout, meaning no stop came during the delay.
-            if ((!(m_shutdownEvent.WaitOne(10000, true) == bSignaled))) {
+            if (!m_shutdownEvent.WaitOne(10000, true)) {
                 DoRunSer(false);
             }
             // Cleared on both paths, so OnStop's polling loop ends early whether or not the work
             // ran.
             Module1.g_bWaitShutdown = false;
-            return;
         }
 
         /// <summary>
@@ -164,7 +157,7 @@ namespace WallChangerService {
         /// </summary>
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
-            if ((disposing == false)) {
+            if (!disposing) {
                 base.Dispose(false);
             } else {
                 try {

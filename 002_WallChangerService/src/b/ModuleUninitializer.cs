@@ -32,10 +32,10 @@ namespace b {
                 System.Threading.Monitor.Enter(@lock, ref bFlag);
                 // Prepares the handler now, so calling it during unload does not need to
                 // JIT-compile it then.
-                System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate((System.Delegate)handler);
-                this.Push((object)handler);
+                System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate(handler);
+                this.Push(handler);
             } finally {
-                if ((bFlag == true)) {
+                if (bFlag) {
                     System.Threading.Monitor.Exit(@lock);
                 }
             }
@@ -79,7 +79,7 @@ namespace b {
                     }
                 }
             } finally {
-                if ((bFlag == true)) {
+                if (bFlag) {
                     System.Threading.Monitor.Exit(@lock);
                 }
             }
