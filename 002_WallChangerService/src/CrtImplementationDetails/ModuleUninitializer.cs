@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Runtime.ConstrainedExecution;
 
-namespace b {
+namespace CrtImplementationDetails {
     /// <summary>
     /// A stack, so handlers run in reverse order of registration, with the last one added called
     /// first.

@@ -2,7 +2,7 @@ using System;
 using System.Security;
 using System.Security.Permissions;
 
-namespace b {
+namespace CrtImplementationDetails {
     [System.Serializable]
     internal class OpenMPWithMultipleAppdomainsException: System.Exception {
         /// <summary>
