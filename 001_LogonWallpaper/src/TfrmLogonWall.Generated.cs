@@ -478,37 +478,29 @@ namespace LogonWallpaper
 		}
 		[return: MarshalAs(UnmanagedType.U1)] public unsafe bool DoShowNormal()
 		{
-			IntPtr handle1 = Handle;
-			LSModule.ShowWindow((HWND__*)handle1.ToPointer(), 1);
-			IntPtr handle2 = Handle;
-			LSModule.DragAcceptFiles(m_pLSOwner, (HWND__*)handle2.ToPointer(), true);
+			LSModule.ShowWindow((HWND__*)Handle.ToPointer(), 1);
+			LSModule.DragAcceptFiles(m_pLSOwner, (HWND__*)Handle.ToPointer(), true);
 			// The owner handles are redirected only when the window is in the Normal state;
 			// otherwise the saved fields keep their earlier values.
 			if(WindowState == FormWindowState.Normal)
 			{
-				TLSUserConfig* userConfig = m_pLSUserConfig;
-				if(userConfig != null && *((byte*)userConfig + 719) != 0)
+				if(m_pLSUserConfig != null && *((byte*)m_pLSUserConfig + 719) != 0)
 				{
-					TLSOwner* owner1 = m_pLSOwner;
-					if(owner1 != null)
+					if(m_pLSOwner != null)
 					{
 						// The previous handle at owner offset 36 is saved here so OnClosedApp can
 						// restore it; the same value is then copied to offset 32.
-						m_hWndOldAltGauge = (HWND__*)*(int*)((byte*)owner1 + 36);
-						IntPtr handle3 = Handle;
-						*(int*)((byte*)m_pLSOwner + 36) = (int)handle3.ToPointer();
-						TLSOwner* owner2 = m_pLSOwner;
-						*(int*)((byte*)owner2 + 32) = *(int*)((byte*)owner2 + 36);
+						m_hWndOldAltGauge = (HWND__*)*(int*)((byte*)m_pLSOwner + 36);
+						*(int*)((byte*)m_pLSOwner + 36) = (int)Handle.ToPointer();
+						*(int*)((byte*)m_pLSOwner + 32) = *(int*)((byte*)m_pLSOwner + 36);
 					}
 				}
-				TLSOwner* owner3 = m_pLSOwner;
-				if(owner3 != null)
+				if(m_pLSOwner != null)
 				{
 					// The owner's handle at offset 28 is swapped for this form's handle;
 					// OnClosedApp writes m_hWndParent back at close.
-					m_hWndParent = (HWND__*)*(int*)((byte*)owner3 + 28);
-					IntPtr handle4 = Handle;
-					*(int*)((byte*)m_pLSOwner + 28) = (int)handle4.ToPointer();
+					m_hWndParent = (HWND__*)m_pLSOwner->hWndParent;
+					m_pLSOwner->hWndParent = (int)Handle.ToPointer();
 				}
 			}
 			return true;
@@ -539,15 +531,12 @@ namespace LogonWallpaper
 			if(pSrcFile != null && LSModule.EXIST_FILE(m_pLSOwner, pSrcFile) && pTrgFile != null && *pTrgFile != 0)
 			{
 				string srcFile = new string(pSrcFile);
-				_ = pictureBox.Image;
 				Image image = Image.FromFile(srcFile);
 				// The source is released in the finally, also when a save throws.
 				try
 				{
-					Size sizeW = image.Size;
-					int width = sizeW.Width;
-					Size sizeH = image.Size;
-					int height = sizeH.Height;
+					int width = image.Width;
+					int height = image.Height;
 					Bitmap bitmap = new Bitmap(image, width, height);
 					LSModule.STR_ResetFile(m_pLSFile, pTrgFile, 0u, false);
 					string trgFile = new string(pTrgFile);
@@ -653,41 +642,13 @@ namespace LogonWallpaper
 		[return: MarshalAs(UnmanagedType.U1)] public unsafe bool OnReg()
 		{
 			bool result = LSModule.DoLSRegister(m_pLSOwner, (sbyte*)null, true);
-			byte showRunAs;
 			// The run-as-admin button is shown only when flag 726 is zero and DoLSRunAs succeeds;
 			// the update check item uses the opposite value of flag 726.
-			if(*((byte*)m_pLogonWall + 726) == 0 && LSModule.DoLSRunAs(m_pLSOwner))
+			tbbtnRunAsAdmin.Visible = m_pLogonWall->bElevated == 0 && LSModule.DoLSRunAs(m_pLSOwner);
+			btnReg.Visible = !LSModule.XLS_IsRegOK(m_pLSOwner, m_pProductID, true);
+			if(m_pLSOwner != null)
 			{
-				showRunAs = 1;
-			}
-			else
-			{
-				showRunAs = 0;
-			}
-			tbbtnRunAsAdmin.Visible = (showRunAs != 0);
-			byte showReg;
-			if(!LSModule.XLS_IsRegOK(m_pLSOwner, m_pProductID, true))
-			{
-				showReg = 1;
-			}
-			else
-			{
-				showReg = 0;
-			}
-			btnReg.Visible = (showReg != 0);
-			TLSOwner* owner = m_pLSOwner;
-			if(owner != null)
-			{
-				byte showChkUpdate;
-				if(*((byte*)owner + 72) == 0 && *((byte*)m_pLogonWall + 726) != 0)
-				{
-					showChkUpdate = 1;
-				}
-				else
-				{
-					showChkUpdate = 0;
-				}
-				tbbtnChkUpdate.Visible = (showChkUpdate != 0);
+				tbbtnChkUpdate.Visible = *((byte*)m_pLSOwner + 72) == 0 && m_pLogonWall->bElevated != 0;
 			}
 			else
 			{
@@ -733,10 +694,9 @@ namespace LogonWallpaper
 			progressBar.Value = 30;
 			LSModule.STR_UpdateListView(m_pLogonWall, lvImages, true);
 			*((sbyte*)m_pLogonWall + 1812) = 1;
-			TLSOwner* owner1 = m_pLSOwner;
-			if(owner1 != null)
+			if(m_pLSOwner != null)
 			{
-				*((sbyte*)owner1 + 109) = 1;
+				*((sbyte*)m_pLSOwner + 109) = 1;
 			}
 			LSModule.DoCloseLSNotifyThread(m_pLSOwner, (uint*)((byte*)m_pLogonWall + 728));
 			progressBar.Value = 60;
@@ -749,28 +709,25 @@ namespace LogonWallpaper
 			}
 			else
 			{
-				LSModule.STR_DoFreeMemory(*(int*)((byte*)m_pLogonWall + 1816), false);
+				LSModule.STR_DoFreeMemory(m_pLogonWall->iImages, false);
 			}
 			// The window rectangle is saved before the owner's handles are restored to their
 			// pre-show values.
 			APMSaveWindowRect();
 			progressBar.Value = progressBar.Maximum;
-			TLSOwner* owner2 = m_pLSOwner;
-			if(owner2 != null)
+			if(m_pLSOwner != null)
 			{
-				*((sbyte*)owner2 + 13) = 0;
+				*((sbyte*)m_pLSOwner + 13) = 0;
 			}
 			// These writes undo the redirection done in DoShowNormal, each only where it was done
 			// (the owner holds this form's handle), so handles never saved are not written back.
-			TLSOwner* owner3 = m_pLSOwner;
-			if(owner3 != null && *(int*)((byte*)owner3 + 36) == (int)Handle.ToPointer())
+			if(m_pLSOwner != null && *(int*)((byte*)m_pLSOwner + 36) == (int)Handle.ToPointer())
 			{
-				*(int*)((byte*)owner3 + 36) = (int)m_hWndOldAltGauge;
+				*(int*)((byte*)m_pLSOwner + 36) = (int)m_hWndOldAltGauge;
 			}
-			TLSOwner* owner4 = m_pLSOwner;
-			if(owner4 != null && *(int*)((byte*)owner4 + 28) == (int)Handle.ToPointer())
+			if(m_pLSOwner != null && m_pLSOwner->hWndParent == (int)Handle.ToPointer())
 			{
-				*(int*)((byte*)owner4 + 28) = (int)m_hWndParent;
+				m_pLSOwner->hWndParent = (int)m_hWndParent;
 			}
 			// btnClose is disabled while closing runs so the sequence cannot start a second time,
 			// and enabled again when it ends.
@@ -807,7 +764,7 @@ namespace LogonWallpaper
 					}
 					// The item is removed while SelectedItems is still being enumerated.
 					item.Remove();
-					((IDisposable)wall).Dispose();
+					wall.Dispose();
 					wall = null;
 				}
 			}
@@ -854,14 +811,7 @@ namespace LogonWallpaper
 			{
 				return false;
 			}
-			if(pItem.Checked)
-			{
-				wall.bActive = true;
-			}
-			else
-			{
-				wall.bActive = false;
-			}
+			wall.bActive = pItem.Checked;
 			return true;
 		}
 		protected override void WndProc(ref Message m)
@@ -981,8 +931,7 @@ namespace LogonWallpaper
 		{
 			if(e != null && e.Button == MouseButtons.Left)
 			{
-				Point location = e.Location;
-				m_LocPoint = location;
+				m_LocPoint = e.Location;
 			}
 		}
 		private void toolStrip_MouseMove(object sender, MouseEventArgs e)
